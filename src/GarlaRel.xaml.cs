@@ -73,6 +73,7 @@ namespace GarlaRel
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
+            IoC.Set<Manager.IDeviceManager>(new Manager.DeviceManager());
             base.OnStartup(e);
             CheckWebPage();
             InitReigsterEvent();

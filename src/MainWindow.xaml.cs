@@ -1,14 +1,12 @@
 using AppService;
 using AppService.Component;
 using AppService.Core;
-using AppService.Updater;
 using CommonRegister;
 using DllWrapper;
 using DllWrapper.Register;
 using log4net;
 using GarlaRel.Controls;
 using GarlaRel.Dialogs;
-using GarlaRel.Enums;
 using GarlaRel.Helper;
 using GarlaRel.Models;
 using GarlaRel.Views;
@@ -22,6 +20,7 @@ using System.Windows.Threading;
 using System.Threading;
 using DllWrapper.LogService;
 using AppService.Messenger;
+using LogManager = DllWrapper.LogService.LogManager;
 
 
 namespace GarlaRel

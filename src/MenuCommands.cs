@@ -1,13 +1,10 @@
 using AppService;
-using AppService.AgentSupport;
 using AppService.Component;
 using AppService.Core;
-using AppService.ViewModels.Commands;
 using GarlaRel.Dialogs;
 using GarlaRel.Helper;
 using CommonRegister;
 using GarlaRel.Models;
-using GarlaRel.UpdateManager;
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -15,7 +12,6 @@ using System.IO;
 using System.Windows;
 using TS.UI.Presentations;
 using TSCommon;
-using UpdateCom.Helpers;
 namespace GarlaRel
 {
     /// <summary>

@@ -25,7 +25,7 @@ namespace GarlaRel.Converter
                     // false.
                     DeviceMediumType tagType = (DeviceMediumType)value;
                     string strParameter = parameter as string;
-                    if ("UDiskMedium" == strParameter && DeviceMediumType.DM_USB == tagType)
+                    if ("UDiskMedium" == strParameter && DeviceMediumType.DM_DISK == tagType)
                     {
                         bResult = true;
                     }

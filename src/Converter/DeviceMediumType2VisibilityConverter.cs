@@ -23,7 +23,7 @@ namespace GarlaRel.Converter
                 try
                 {
                     DeviceMediumType dmType = (DeviceMediumType)value;
-                    if (DeviceMediumType.DM_USB == dmType)
+                    if (DeviceMediumType.DM_DISK == dmType)
                     {
                         visibility = Visibility.Collapsed;
                     }

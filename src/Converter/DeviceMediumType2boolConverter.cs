@@ -22,7 +22,7 @@ namespace GarlaRel.Converter
                 {
                     // A wrong-type cast is caught and logged, so the result stays false.
                     DeviceMediumType dmType = (DeviceMediumType)value;
-                    if (DeviceMediumType.DM_USB == dmType)
+                    if (DeviceMediumType.DM_DISK == dmType)
                     {
                         isShow = true;
                     }

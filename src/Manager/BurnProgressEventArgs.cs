@@ -16,4 +16,28 @@ namespace GarlaRel.Manager
         BPF_BURN_END,               // バーン完了終了
         BPF_MAX
     }
+
+    public class BurnProgressEventArgs : System.EventArgs
+    {
+        public BurnProgressEventArgs()
+        {
+            BurnProgressFlag = BURN_PROGRESS_FLAG.BPF_UNKNOWN;
+            CacheDirPath = string.Empty;
+        }
+
+        /// <summary>
+        /// The phase the disc burn has reached.
+        /// </summary>
+        public BURN_PROGRESS_FLAG BurnProgressFlag { get; set; }
+
+        /// <summary>
+        /// Folder the image was extracted to for the burn.
+        /// </summary>
+        public string CacheDirPath { get; set; }
+
+        /// <summary>
+        /// Write speed of the drive, in 2048-byte sectors per second.
+        /// </summary>
+        public int WriteSpeed { get; set; }
+    }
 }

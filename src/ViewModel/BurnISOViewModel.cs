@@ -1343,7 +1343,7 @@ namespace GarlaRel.ViewModel
                             else if (ProgressValue < 97 && burnCDProgressFlag == BURN_PROGRESS_FLAG.BPF_BURNNING)
                             {
                                 CdDvdDriver cdDvdDriver = CdDvdDriver.Instance();
-                                CdDvdRomAttribute attribute = cdDvdDriver.AnalysisCdDvdAttributes(BurnISOModel.Instance().CurSeletedTargetDev.rootDirectory);
+                                CDDVDAttributes attribute = cdDvdDriver.AnalysisCdDvdAttributes(BurnISOModel.Instance().CurSeletedTargetDev.rootDirectory);
                                 if(!attribute.HasMedia)
                                 {
                                     BurnManager.GetInstance().CancelBurnDVD();

@@ -371,7 +371,7 @@ namespace GarlaRel.ViewModel
                                     // Windows installer in it. An XOR-encrypted image passes this
                                     // check. An undetectable format is reported as an incomplete
                                     // file.
-                                    if (xorEncrypt == ENCRYPT_DETECT.ED_NOXOR && !DeviceMediumModel.Instance().HasWinInst)
+                                    if (xorEncrypt == ENCRYPT_DETECT.ED_UNENCRYPT_ISO && !DeviceMediumModel.Instance().HasWinInst)
                                     {
                                         this._gAManager.AsynSendGAReport("MirrorBownload", "BeforeDownloadSituation", "NoSupportISO");
                                         string _langTips = this.GetLanguageString("device_medium_view_iso_not_full");

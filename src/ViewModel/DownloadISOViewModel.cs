@@ -2,8 +2,6 @@ using AppService;
 using AppService.Component;
 using AppService.VVM;
 using Downloader.Business.Contract.Events;
-using DownloadingService.Types;
-using DllWrapper.BusinessService.Toolkit;
 using GarlaRel.Controls;
 using GarlaRel.Views;
 using GarlaRel.Helper;
@@ -21,11 +19,9 @@ using System.Windows;
 using TS.UI;
 using TS.UI.Controls;
 using TS.UI.Presentations;
-using DllWrapper.Weblog;
 using TS.Common.Helper;
+using LogHelper = GarlaRel.Helper.LogHelper;
 using Dolinay;
-using UpdateCom.BusinessLogic.Contract.Entities;
-using GarlaRel.Forms;
 
 namespace GarlaRel.ViewModel
 {
@@ -44,7 +40,7 @@ namespace GarlaRel.ViewModel
         private ulong durationTimes;
         private bool downloadedPartFile = false;
         private AppConfigHelper AppConfigObj;
-        private const string pingAddress = "203.0.113.10";
+        private string pingAddress = "203.0.113.10";
 
         private Thread checkNetworkThread;
         private bool bStopCheck = false;
@@ -219,6 +215,8 @@ namespace GarlaRel.ViewModel
         public DownloadISOViewModel() : base()
         {
             AppConfigObj = new AppConfigHelper("GarlaRel.exe.config");
+            string configuredPingAddress = AppConfigObj.ReadConfig("pingAddress");
+            if (!string.IsNullOrEmpty(configuredPingAddress)) pingAddress = configuredPingAddress;
             languageSer = AppService.Core.IoC.Get<AppService.Component.ILanguageService>();
         }
 

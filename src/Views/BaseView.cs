@@ -39,7 +39,7 @@ namespace GarlaRel.Views
         public virtual void OnLanguageChanged(string languageName)
         {
             Collection<ResourceDictionary> merges = Resources.MergedDictionaries;
-            string langFile = $"/WhatsApp;component/Languages/{languageName}.xaml";
+            string langFile = $"/GarlaRel;component/Languages/{languageName}.xaml";
 
             _currentRd = merges.FirstOrDefault(p => p.Source.OriginalString.Contains("Languages"));
             if (_currentRd == null)

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AppService.VVM.Model;
 using TS.UI.Presentations;
 using GarlaRel.Models;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AppService.VVM.Model;
 using TS.UI.Presentations;
 using GarlaRel.Models;
 
@@ -28,7 +27,7 @@ namespace GarlaRel.Views
 
             string key = null;
             // item must be a boxed DeviceMediumType. Any other medium leaves key null.
-            if ((DeviceMediumType)item == DeviceMediumType.DM_USB)
+            if ((DeviceMediumType)item == DeviceMediumType.DM_DISK)
             {
                 key = "UDisk_BurnISO";
             }

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GarlaRel.Models;
 using GarlaRel.ViewModel;
-using RegisterAndLog;
 using GarlaRel.Manager;
 using GarlaRel.Helper;
 using AppService.VVM;
