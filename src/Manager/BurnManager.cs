@@ -1,4 +1,6 @@
+using DiscUtils;
 using DiscUtils.Iso9660;
+using DiscUtils.Udf;
 using GarlaRel.Helper;
 using IMAPI2.Interop;
 using System;
@@ -183,17 +185,19 @@ namespace GarlaRel.Manager
                 {
                     try
                     {
+                        // Windows images keep their files in UDF; the ISO 9660 tree may hold only a readme.
+                        DiscFileSystem files = UdfReader.Detect(isoStream) ? (DiscFileSystem)new UdfReader(isoStream) : reader;
                         volumeLabel = reader.VolumeLabel;
                         Directory.CreateDirectory(cacheDir);
-                        foreach (string directory in reader.GetDirectories(string.Empty, "*.*", SearchOption.AllDirectories))
+                        foreach (string directory in files.GetDirectories(string.Empty, "*.*", SearchOption.AllDirectories))
                         {
                             Directory.CreateDirectory(Path.Combine(cacheDir, directory.TrimStart('\\')));
                         }
 
                         byte[] buffer = new byte[CopyBufferSize];
-                        foreach (string file in reader.GetFiles(string.Empty, "*.*", SearchOption.AllDirectories))
+                        foreach (string file in files.GetFiles(string.Empty, "*.*", SearchOption.AllDirectories))
                         {
-                            if (!CopyImageFile(reader, file, Path.Combine(cacheDir, LocalRelativePath(file)), buffer))
+                            if (!CopyImageFile(files, file, Path.Combine(cacheDir, LocalRelativePath(file)), buffer))
                             {
                                 return ExtractionIncomplete;
                             }
@@ -225,7 +229,7 @@ namespace GarlaRel.Manager
         /// <summary>
         /// False when the copy was cancelled or came out shorter than the file in the image.
         /// </summary>
-        private bool CopyImageFile(CDReader reader, string file, string targetPath, byte[] buffer)
+        private bool CopyImageFile(DiscFileSystem reader, string file, string targetPath, byte[] buffer)
         {
             using (Stream source = reader.OpenFile(file, FileMode.Open, FileAccess.Read))
             using (FileStream target = new FileStream(targetPath, FileMode.Create, FileAccess.Write))

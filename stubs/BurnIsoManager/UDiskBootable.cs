@@ -1,8 +1,10 @@
 // Stand-in for the outside BurnIsoManager library, the USB bootable writer. Its image scan is
-// real (it reads the ISO with DiscUtils.Iso9660); listing sticks uses the drives Windows reports;
+// real (it reads the ISO with DiscUtils: ISO 9660, or UDF where the image has it); listing sticks uses the drives Windows reports;
 // formatting and copying are the device: this plain stand-in writes nothing and reports that the
 // device could not be prepared.
+using DiscUtils;
 using DiscUtils.Iso9660;
+using DiscUtils.Udf;
 using System;
 using System.IO;
 
@@ -101,7 +103,8 @@ namespace BurnIsoManager
                     args.IsMismatchSize = stream.Length < blocks * blockSize;
 
                     stream.Position = 0;
-                    CDReader reader = new CDReader(stream, true);
+                    // Windows images keep their files in UDF; the ISO 9660 tree may hold only a readme.
+                    DiscFileSystem reader = UdfReader.Detect(stream) ? (DiscFileSystem)new UdfReader(stream) : new CDReader(stream, true);
                     args.HasWinInst = reader.FileExists(@"sources\install.wim") || reader.FileExists(@"sources\install.esd")
                         || (reader.DirectoryExists("sources") && reader.GetFiles("sources", "install*.swm").Length > 0);
                 }
