@@ -26,12 +26,6 @@ namespace AppService.Component
 
     public class LanguageChangedEventArgs : EventArgs
     {
-        public LanguageChangedEventArgs(LanguageInfo info)
-        {
-            Info = info;
-        }
-
-        public LanguageInfo Info { get; private set; }
     }
 
     public interface ILanguageService
@@ -75,7 +69,7 @@ namespace AppService.Component
         {
             if (Apply(name))
             {
-                LanguageChangedEvent?.Invoke(this, new LanguageChangedEventArgs(CurrentInfo));
+                LanguageChangedEvent?.Invoke(this, new LanguageChangedEventArgs());
             }
         }
 
