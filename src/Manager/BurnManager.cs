@@ -13,7 +13,7 @@ namespace GarlaRel.Manager
 {
     /// <summary>
     /// Burns an image to a CD/DVD: the image is extracted into a cache folder, and that folder is
-    /// written to the disc as a new bootable ISO9660/Joliet/UDF file system through IMAPI2.
+    /// written to the disc as a new bootable UDF file system through IMAPI2.
     /// </summary>
     public class BurnManager
     {
@@ -345,7 +345,8 @@ namespace GarlaRel.Manager
                     // The defaults count only the free sectors the disc had before it was cleared.
                     fileSystemImage.FreeMediaBlocks = (int)capacity;
                 }
-                fileSystemImage.FileSystemsToCreate = FsiFileSystems.FsiFileSystemISO9660 | FsiFileSystems.FsiFileSystemJoliet | FsiFileSystems.FsiFileSystemUDF;
+                // UDF alone, as on Windows' own install discs: ISO 9660 refuses files of 2 GB or more (install.wim).
+                fileSystemImage.FileSystemsToCreate = FsiFileSystems.FsiFileSystemUDF;
                 SetVolumeName(fileSystemImage, volumeLabel);
 
                 if (bootImagePath != null)

@@ -9,6 +9,7 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Navigation;
 
 namespace AppService.VVM
 {
@@ -143,7 +144,22 @@ namespace AppService.VVM
             {
                 return;
             }
-            frame.Dispatcher.Invoke(() => frame.Navigate(new Uri(uri, UriKind.RelativeOrAbsolute)));
+            frame.Dispatcher.Invoke(() =>
+            {
+                frame.LoadCompleted -= DropBackEntries;
+                frame.LoadCompleted += DropBackEntries;
+                frame.Navigate(new Uri(uri, UriKind.RelativeOrAbsolute));
+            });
+        }
+
+        // Pages change only through GoToPage/BrowseBack: the Frame's own Backspace, Alt+Left/Right
+        // and mouse back button would re-create a page from its journal entry and re-run its start.
+        private static void DropBackEntries(object sender, NavigationEventArgs e)
+        {
+            Frame frame = (Frame)sender;
+            while (frame.RemoveBackEntry() != null)
+            {
+            }
         }
     }
 }

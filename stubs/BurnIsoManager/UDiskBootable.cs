@@ -7,6 +7,7 @@ using DiscUtils.Iso9660;
 using DiscUtils.Udf;
 using System;
 using System.IO;
+using System.Linq;
 
 namespace BurnIsoManager
 {
@@ -104,9 +105,9 @@ namespace BurnIsoManager
 
                     stream.Position = 0;
                     // Windows images keep their files in UDF; the ISO 9660 tree may hold only a readme.
-                    DiscFileSystem reader = UdfReader.Detect(stream) ? (DiscFileSystem)new UdfReader(stream) : new CDReader(stream, true);
+                    DiscFileSystem reader = UdfReader.Detect(stream) ? (DiscFileSystem)new UdfReader(stream) : new CDReader(stream, true, true);
                     args.HasWinInst = reader.FileExists(@"sources\install.wim") || reader.FileExists(@"sources\install.esd")
-                        || (reader.DirectoryExists("sources") && reader.GetFiles("sources", "install*.swm").Length > 0);
+                        || (reader.DirectoryExists("sources") && reader.GetFiles("sources").Any(IsSplitInstallImage));
                 }
                 isoPath = iso;
             }
@@ -116,6 +117,17 @@ namespace BurnIsoManager
             }
             ScanIsoEvent?.Invoke(this, args);
             return result;
+        }
+
+        /// <summary>
+        /// "sources\install.swm", "sources\install2.swm": a part of a split install image. The ISO
+        /// 9660 tree is opened with its ";1" versions hidden, since DiscUtils matches a search
+        /// pattern against the name with its version.
+        /// </summary>
+        private static bool IsSplitInstallImage(string path)
+        {
+            string name = path.Substring(path.LastIndexOf('\\') + 1);
+            return name.StartsWith("install", StringComparison.OrdinalIgnoreCase) && name.EndsWith(".swm", StringComparison.OrdinalIgnoreCase);
         }
 
         public void InitDefaultParamOptins()

@@ -5,6 +5,9 @@ using GarlaRel.Manager;
 using GarlaRel.Models;
 using GarlaRel.Services;
 using GarlaRel.ViewModel;
+using System;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using TSCommon;
@@ -104,6 +107,39 @@ namespace GarlaRel.Tests
             vm.OnDeactivate();
 
             Assert.Equal(2, vm.CurSelectedUDiskDevMedium.deviceNum);
+        }
+
+        [Fact]
+        public void DownloadList_ShowsTheChosenLanguage_AndAddressIsDownloadHostPlusPath()
+        {
+            // The page reads GarlaRel.exe.config from the working folder.
+            string dir = TestData.TempDir();
+            File.WriteAllText(Path.Combine(dir, "GarlaRel.exe.config"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>"
+                + "<add key=\"downloadHost\" value=\"http://127.0.0.1:8080/\" /></appSettings></configuration>");
+            string workingDir = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            ImportISOViewModel vm;
+            try
+            {
+                vm = new ImportISOViewModel();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = workingDir;
+                Directory.Delete(dir, true);
+            }
+
+            Assert.Contains("German", vm.ISOLanguages);
+            vm.SelectedISOLanguage = "German";
+            vm.OSLanguageFilterCommand.Execute(null);
+            Assert.NotEmpty(vm.ISOItems);
+            Assert.All(vm.ISOItems, p => Assert.Equal("German", p.Language));
+
+            vm.SelectedISOItem = vm.ISOItems.Last();
+            vm.DG_SelectionChanged(null, null);
+            DlISOFileBaseInfo info = DownloadFileModel.Instance().DlISOFileBaseInfo;
+            Assert.Equal("http://127.0.0.1:8080" + vm.SelectedISOItem.UrlPath, info.UrlAddr);
+            Assert.Equal(vm.SelectedISOItem.FileName, info.SourceFileName);
         }
     }
 }

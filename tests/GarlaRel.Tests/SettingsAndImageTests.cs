@@ -1,3 +1,4 @@
+using DiscUtils.Iso9660;
 using GarlaRel.Helper;
 using GarlaRel.Manager;
 using System;
@@ -92,6 +93,58 @@ namespace GarlaRel.Tests
 
             Assert.Equal(-1, progress.Last());
             Assert.DoesNotContain(100, progress);
+        }
+    }
+
+    public class BurnDVDTests : IDisposable
+    {
+        private readonly string dir = TestData.TempDir();
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void BurnDVD_ExtractsTheImageIntoTheCacheFolder_MissingImageIs253()
+        {
+            Dictionary<string, byte[]> files = new Dictionary<string, byte[]>
+            {
+                { @"sources\setup.txt", TestData.Image(5000, false) },
+                { @"boot\fonts\font.bin", TestData.Xor(TestData.Image(70000, false), 0x33) },
+                { "readme.txt", new byte[] { 1, 2, 3 } }
+            };
+            CDBuilder builder = new CDBuilder() { UseJoliet = true, VolumeIdentifier = "TESTDISC" };
+            foreach (KeyValuePair<string, byte[]> file in files)
+            {
+                builder.AddFile(file.Key, file.Value);
+            }
+            string isoPath = Path.Combine(dir, "image.iso");
+            builder.Build(isoPath);
+            string cacheDir = Path.Combine(dir, "cache");
+            List<BURN_PROGRESS_FLAG> flags = new List<BURN_PROGRESS_FLAG>();
+            BurnProgressEventHandler handler = (s, e) => flags.Add(e.BurnProgressFlag);
+            BurnManager.GetInstance().BurnProgressEvent += handler;
+            try
+            {
+                // No drive: the write after the extraction fails, and is not looked at here.
+                BurnManager.GetInstance().BurnDVD(null, isoPath, cacheDir);
+
+                Assert.Equal(BURN_PROGRESS_FLAG.BPF_UNZIP, flags.First());
+                string[] extracted = Directory.GetFiles(cacheDir, "*", SearchOption.AllDirectories);
+                Assert.Equal(files.Count, extracted.Length);
+                foreach (KeyValuePair<string, byte[]> file in files)
+                {
+                    // The extraction names files as Windows does ("sources\setup.txt").
+                    Assert.Equal(file.Value, File.ReadAllBytes(Path.Combine(cacheDir, file.Key)));
+                }
+
+                Assert.Equal(253U, BurnManager.GetInstance().BurnDVD(null, Path.Combine(dir, "missing.iso"), cacheDir));
+            }
+            finally
+            {
+                BurnManager.GetInstance().BurnProgressEvent -= handler;
+            }
         }
     }
 }
