@@ -10,7 +10,7 @@ namespace GarlaRel.Converter
     {
         /// <summary>
         /// Expects five values in order: text, font family, font size, available width, brush. Any
-        /// other count leaves the target unchanged.
+        /// other count, or a value not resolved yet, leaves the target unchanged.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -18,7 +18,8 @@ namespace GarlaRel.Converter
             {
                 return Binding.DoNothing;
             }
-            if (values.Length != 5)
+            if (values.Length != 5 || values[0] == null || values[0] == DependencyProperty.UnsetValue
+                || !(values[1] is FontFamily) || !(values[2] is double) || !(values[3] is double))
             {
                 return Binding.DoNothing;
             }

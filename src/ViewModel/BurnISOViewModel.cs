@@ -253,10 +253,10 @@ namespace GarlaRel.ViewModel
                         goto ISO_BURN_RETURN;
                     }
 
-                    // A decrypt path is built only for files with exactly the ".iso" extension.
-                    // Equals is case-sensitive, so any other extension leaves the path empty, and
-                    // the check below then returns.
-                    if (ext.Equals(sourceFileExtension))
+                    // A decrypt path is built only for files with the ".iso" extension, in any
+                    // case. Any other extension leaves the path empty, and the check below then
+                    // returns.
+                    if (ext.Equals(sourceFileExtension, StringComparison.OrdinalIgnoreCase))
                     {
                         DirectoryInfo directory = Directory.GetParent(DeviceMediumModel.Instance().CurSelectedIsoPath);
                         decryptDirPath = Path.Combine(directory.FullName, "DecryptFile");
@@ -645,7 +645,8 @@ namespace GarlaRel.ViewModel
                         // Only the first two characters of the root are passed, for example "E:"
                         // from "E:\".
                         uiResult = BurnManager.GetInstance().BurnDVD(rootDir.Substring(0, 2), targetFilePath, unZipISOCacheDirPath);
-                        // The flag handler is attached only for the duration of BurnDVD. The flag
+                        // The flag handler is attached only for the duration of BurnDVD (finally
+                        // detaches it too when BurnDVD throws or the thread is aborted). The flag
                         // it sets decides whether closing or drive removal cancel the DVD burn.
                         BurnManager.GetInstance().BurnProgressEvent -= BurnProgressCDFlagEventHandler;
 
@@ -760,6 +761,7 @@ namespace GarlaRel.ViewModel
                     }
                     finally
                     {
+                        BurnManager.GetInstance().BurnProgressEvent -= BurnProgressCDFlagEventHandler;
                         //3. delete cache folder
                         try
                         {
@@ -796,9 +798,10 @@ namespace GarlaRel.ViewModel
 
                 // Any result other than 1 returns to the device view. The success record, report
                 // and boot guide below are reached only with 1.
-                if (1 != uiResult && this._view != null)
+                if (1 != uiResult)
                 {
-                    NavigationHelper.BrowseBack("/GarlaRel;component/Views/DeviceMediumView.xaml", _view.NavigationFrame);
+                    if (this._view != null)
+                        NavigationHelper.BrowseBack("/GarlaRel;component/Views/DeviceMediumView.xaml", _view.NavigationFrame);
                     return;
                 }
 
@@ -1210,13 +1213,13 @@ namespace GarlaRel.ViewModel
 
         private void KillTimer()
         {
-            // Stop, Close and null make the method safe to call again and from any path. Later
-            // null checks rely on the field being null.
-            if (progressTimer != null)
+            // The field is taken and nulled in one step, so the timer's own tick and the burn
+            // thread can both call this at once. Later null checks rely on the field being null.
+            System.Timers.Timer timer = Interlocked.Exchange(ref progressTimer, null);
+            if (timer != null)
             {
-                progressTimer.Stop();
-                progressTimer.Close();
-                progressTimer = null;
+                timer.Stop();
+                timer.Close();
             }
         }
 

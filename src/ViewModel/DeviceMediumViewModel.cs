@@ -247,7 +247,9 @@ namespace GarlaRel.ViewModel
 
         public override void OnDeactivate()
         {
+            BurnIsoManager.UDiskBootable.Instance().RefreshDeviceBeginEvent -= RefreshDeviceBeginEventHandler;
             BurnIsoManager.UDiskBootable.Instance().RefreshDeviceEvent -= RefreshDeviceEventHandler;
+            BurnIsoManager.UDiskBootable.Instance().RefreshDeviceEndEvent -= RefreshDeviceEndEventHandler;
             this.driveDetector.DeviceArrived -= new DriveDetectorEventHandler(this.OnDriveArrived);
             this.driveDetector.DeviceRemoved -= new DriveDetectorEventHandler(this.OnDriveRemoved);
             this.driveDetector.QueryRemove -= new DriveDetectorEventHandler(this.OnQueryRemove);
@@ -836,12 +838,13 @@ namespace GarlaRel.ViewModel
                             }
 
                             // Clearing the field marks the refresh as finished, so OnClosing and
-                            // BackCommand do not abort a thread that has already ended.
-                            this.deviceChangedThread = null;
+                            // BackCommand do not abort a thread that has already ended. A later
+                            // refresh that has replaced the field keeps it.
+                            Interlocked.CompareExchange(ref this.deviceChangedThread, null, Thread.CurrentThread);
                         }
                         catch (ThreadAbortException tex)
                         {
-                            this.deviceChangedThread = null;
+                            Interlocked.CompareExchange(ref this.deviceChangedThread, null, Thread.CurrentThread);
                             string logInfo = string.Format("DeviceChanged, quit. {0}", tex.Message);
                             LogHelper.WriteLog("", logInfo);
                         }
@@ -915,7 +918,8 @@ namespace GarlaRel.ViewModel
         /// <summary>
         /// Called after a USB refresh finishes. It restores the selection by device number, which
         /// was remembered in DeviceChanged before the list was cleared. If that number is gone, the
-        /// first entry is selected. If the list is empty, the current selection is left as it is.
+        /// first entry is selected. If the list is empty, nothing is selected, so the burn checks see
+        /// "no USB drive".
         /// </summary>
         public void RefreshDeviceEndEventHandler(object sender)
         {
@@ -940,6 +944,10 @@ namespace GarlaRel.ViewModel
             if (this.UDiskDeviceMedium.Count() > 0)
             {
                 this.CurSelectedUDiskDevMedium = UDiskDeviceMedium[i];
+            }
+            else
+            {
+                this.CurSelectedUDiskDevMedium = null;
             }
         }
 

@@ -241,6 +241,7 @@ namespace GarlaRel.ViewModel
             bStopCheck = false;
             downloadCancelledException = false;
             networkConnectException = false;
+            durationTimes = 0;
             if (downloadService == null)
             {
                 downloadService = new DownloadService();
@@ -383,7 +384,7 @@ namespace GarlaRel.ViewModel
                     lock (downloadContinueLock)
                     {
                         StartDownloadISOTask();
-                        _gAManager.AsynSendGAReport("MirrorBownload", "DownloadingSituation", "ClickPause");
+                        _gAManager.AsynSendGAReport("MirrorBownload", "DownloadingSituation", "ClickContinue");
                     }
                 });
             }
@@ -477,7 +478,7 @@ namespace GarlaRel.ViewModel
                 string dlTimesString = AppConfigObj.ReadConfig(KeyNameString);
                 if (string.IsNullOrEmpty(dlTimesString))
                 {
-                    dlTimes = 0;
+                    dlTimes = 1;
                     dlTimesString = dlTimes.ToString();
                 }
                 else
@@ -541,7 +542,6 @@ namespace GarlaRel.ViewModel
                 string logMsg = string.Format("DownloadCancelledHandler {0}", args.Exception.Message);
                 LogHelper.WriteLog(string.Empty, logMsg);
                 NetWorkExceptionInfo = GetLanguageString("download_iso_page_timeout");
-                _gAManager.AsynSendGAReport("MirrorBownload", "DownloadingSituation", "ErrorInternet");
                 _gAManager.AsynSendGAReport("MirrorBownload", "DownloadingSituation", "DownloadInternetTimeOut");
             }
         }
@@ -605,7 +605,7 @@ namespace GarlaRel.ViewModel
                 }
                 // This flag is cleared inside the lock so a second start request is rejected. It
                 // stays rejected until DownloadStartedHandler or DownloadCancelledHandler sets it
-                // back to true.
+                // back to true, or the start below fails.
                 EnableStartDownloadTask = false;
             }
             try
@@ -695,7 +695,9 @@ namespace GarlaRel.ViewModel
             }
             catch (Exception ex)
             {
-                string tip = ex.Message;
+                LogHelper.WriteLog(string.Empty, string.Format("StartDownloadISOTask {0}", ex.Message));
+                // No download was started, so Continue is offered again.
+                EnableStartDownloadTask = true;
             }
         }
 
@@ -852,7 +854,8 @@ namespace GarlaRel.ViewModel
         private void StartCheckNetworkNormalTask()
         {
             // Only one monitor thread may exist. The thread clears this field itself when it
-            // exits, which allows a later activation to start a new one.
+            // exits, which allows a later activation to start a new one; a thread the field no
+            // longer names (stopped, then replaced) exits too.
             if (checkNetworkThread != null)
             {
                 return;
@@ -870,15 +873,15 @@ namespace GarlaRel.ViewModel
                     {
                         // The stop flag is checked both before and after the sleep, so a stop
                         // requested during the sleep ends the loop without probing again.
-                        if (bStopCheck)
+                        if (bStopCheck || checkNetworkThread != Thread.CurrentThread)
                         {
-                            checkNetworkThread = null;
+                            Interlocked.CompareExchange(ref checkNetworkThread, null, Thread.CurrentThread);
                             break;
                         }
                         Thread.Sleep(300);
-                        if (bStopCheck)
+                        if (bStopCheck || checkNetworkThread != Thread.CurrentThread)
                         {
-                            checkNetworkThread = null;
+                            Interlocked.CompareExchange(ref checkNetworkThread, null, Thread.CurrentThread);
                             break;
                         }
                         curDateTime = DateTime.Now;

@@ -98,6 +98,8 @@ namespace GarlaRel.Tests
             vm.OnActivate();
             Assert.True(refreshed.WaitOne(20000));
             Assert.Empty(vm.UDiskDeviceMedium);
+            // The stick that is gone is no longer selected.
+            Assert.Null(vm.CurSelectedUDiskDevMedium);
 
             // Neither the first entry nor the old position holds stick 2 now.
             vm.RefreshDeviceEventHandler(null, "C (G:)", 3);
