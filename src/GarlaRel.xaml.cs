@@ -76,7 +76,7 @@ namespace GarlaRel
             IoC.Set<Manager.IDeviceManager>(new Manager.DeviceManager());
             base.OnStartup(e);
             CheckWebPage();
-            InitReigsterEvent();
+            InitRegisterEvent();
         }
 
         public AppConfig InitConfig()
@@ -129,7 +129,7 @@ namespace GarlaRel
         /// <summary>
         /// Each call adds another set of handlers, so a second call would open every page twice.
         /// </summary>
-        protected void InitReigsterEvent()
+        protected void InitRegisterEvent()
         {
             RegisterHelper.Instance.BuyProductAction += () =>
             {

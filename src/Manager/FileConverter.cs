@@ -5,9 +5,9 @@ using System.IO;
 namespace GarlaRel.Manager
 {
     // 変換進捗通知定義
-    public delegate void ConverfterProgressEventHandler(object sender, ConverfterProgressEventArgs e);
+    public delegate void ConverterProgressEventHandler(object sender, ConverterProgressEventArgs e);
 
-    public class ConverfterProgressEventArgs : EventArgs
+    public class ConverterProgressEventArgs : EventArgs
     {
         /// <summary>
         /// 0 to 100 while converting, -1 when the conversion failed or was stopped.
@@ -24,7 +24,7 @@ namespace GarlaRel.Manager
         private const int BufferSize = 1024 * 1024;
         private volatile bool stopConvert = false;
 
-        public event ConverfterProgressEventHandler ConverfterProgressEvent;
+        public event ConverterProgressEventHandler ConverterProgressEvent;
 
         /// <summary>
         /// Runs on the calling thread until the copy is done. Progress goes up in whole percents
@@ -115,7 +115,7 @@ namespace GarlaRel.Manager
 
         private void RaiseProgress(int progress)
         {
-            ConverfterProgressEventHandler handler = ConverfterProgressEvent;
+            ConverterProgressEventHandler handler = ConverterProgressEvent;
             if (handler == null)
             {
                 return;
@@ -123,11 +123,11 @@ namespace GarlaRel.Manager
 
             try
             {
-                handler(this, new ConverfterProgressEventArgs() { Progress = progress });
+                handler(this, new ConverterProgressEventArgs() { Progress = progress });
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog("FileConverter", string.Format("ConverfterProgressEvent handler: {0}", ex.Message));
+                LogHelper.WriteLog("FileConverter", string.Format("ConverterProgressEvent handler: {0}", ex.Message));
             }
         }
     }

@@ -27,7 +27,7 @@ namespace GarlaRel.Models
 
         public DeviceMediumType CurDevMediumType { get; set; }
 
-        public DeviceInfo CurSeletedTargetDev { get; set; }
+        public DeviceInfo CurSelectedTargetDev { get; set; }
 
         /// <summary>
         /// Only set for a USB target.

@@ -35,7 +35,7 @@ namespace GarlaRel.Services
 
         public event DownloadDelegates.DownloadCompletedHandler DownloadCompletedEvent;
 
-        public event DownloadDelegates.DownloadStoppedHandler DownloadStopedEvent;
+        public event DownloadDelegates.DownloadStoppedHandler DownloadStoppedEvent;
 
         public event DownloadDelegates.DownloadCancelledHandler DownloadCancelledEvent;
 
@@ -63,7 +63,7 @@ namespace GarlaRel.Services
         }
 
         /// <summary>
-        /// Stops a running download; DownloadStopedEvent follows once the file is closed.
+        /// Stops a running download; DownloadStoppedEvent follows once the file is closed.
         /// </summary>
         public void Stop()
         {
@@ -136,7 +136,7 @@ namespace GarlaRel.Services
 
             if (endState == DownloadState.Stopped)
             {
-                Raise(() => DownloadStopedEvent?.Invoke(new DownloadEventArgs()));
+                Raise(() => DownloadStoppedEvent?.Invoke(new DownloadEventArgs()));
             }
             else if (endState == DownloadState.Completed)
             {

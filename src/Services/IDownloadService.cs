@@ -15,7 +15,7 @@ namespace GarlaRel.Services
 
         event Downloader.Business.Contract.Events.DownloadDelegates.DownloadCompletedHandler DownloadCompletedEvent;
 
-        event Downloader.Business.Contract.Events.DownloadDelegates.DownloadStoppedHandler DownloadStopedEvent;
+        event Downloader.Business.Contract.Events.DownloadDelegates.DownloadStoppedHandler DownloadStoppedEvent;
 
         event Downloader.Business.Contract.Events.DownloadDelegates.DownloadCancelledHandler DownloadCancelledEvent;
 

@@ -99,7 +99,7 @@ namespace GarlaRel.ViewModel
 
             if (this.fileConverter != null)
             {
-                this.fileConverter.ConverfterProgressEvent += ConverterFileProgressEventHander;
+                this.fileConverter.ConverterProgressEvent += ConverterFileProgressEventHandler;
             }
 
             UDiskBootable.Instance().BurnIsoProgressEvent -= BurnIsoProgressEventHandler;
@@ -451,9 +451,9 @@ namespace GarlaRel.ViewModel
                     {
                         //1. init default params options
                         UDiskBootable.Instance().InitDefaultParamOptins();
-                        string rootDirectory = BurnISOModel.Instance().CurSeletedTargetDev.rootDirectory;
+                        string rootDirectory = BurnISOModel.Instance().CurSelectedTargetDev.rootDirectory;
                         //register device to upops, will update options, mustn't be empty new param options.
-                        UDiskBootable.Instance().UpdateParamOptionsByDevice(BurnISOModel.Instance().CurSeletedTargetDev.deviceName);
+                        UDiskBootable.Instance().UpdateParamOptionsByDevice(BurnISOModel.Instance().CurSelectedTargetDev.deviceName);
 
                         //2. update U disk bootable option about iso
                         if (UDiskBootable.Instance().UpdateParamOptionsByScan(targetFilePath) > 0)
@@ -638,7 +638,7 @@ namespace GarlaRel.ViewModel
                     try
                     {
                         LogHelper.WriteLog("", "BurningProcess: burnCD.");
-                        rootDir = BurnISOModel.Instance().CurSeletedTargetDev.rootDirectory;
+                        rootDir = BurnISOModel.Instance().CurSelectedTargetDev.rootDirectory;
 
                         BurnManager.GetInstance().BurnProgressEvent -= BurnProgressCDFlagEventHandler;
                         BurnManager.GetInstance().BurnProgressEvent += BurnProgressCDFlagEventHandler;
@@ -736,7 +736,7 @@ namespace GarlaRel.ViewModel
                                                                       GetLanguageString("btn_ok"), MessageBoxImage.Warning, Application.Current.MainWindow);
                             });
                         }
-                        else if (!Directory.Exists(BurnISOModel.Instance().CurSeletedTargetDev.rootDirectory))
+                        else if (!Directory.Exists(BurnISOModel.Instance().CurSelectedTargetDev.rootDirectory))
                         {
                             DispatcherHelper.CheckInvokeOnUI(() =>
                                 {
@@ -847,7 +847,7 @@ namespace GarlaRel.ViewModel
         {
             if (this.fileConverter != null)
             {
-                this.fileConverter.ConverfterProgressEvent -= ConverterFileProgressEventHander;
+                this.fileConverter.ConverterProgressEvent -= ConverterFileProgressEventHandler;
             }
 
             if (driveDetector != null)
@@ -1032,7 +1032,7 @@ namespace GarlaRel.ViewModel
             }
         }
 
-        private void ConverterFileProgressEventHander(object obj, ConverfterProgressEventArgs args)
+        private void ConverterFileProgressEventHandler(object obj, ConverterProgressEventArgs args)
         {
             // Only increasing values are taken, so repeated or late events cannot pull the bar
             // back.
@@ -1066,7 +1066,7 @@ namespace GarlaRel.ViewModel
                 this.flagExistEncryptedIsoFile = false;
                 this.stopBurnISOTask = true;
                 this.fileConverter.StopConvert();
-                LogHelper.WriteLog("", "ConverterFileProgressEventHander End!");
+                LogHelper.WriteLog("", "ConverterFileProgressEventHandler End!");
             }
         }
 
@@ -1327,7 +1327,7 @@ namespace GarlaRel.ViewModel
                 {
                     try
                     {
-                        if ((CurDevMType == DeviceMediumType.DM_CD_AND_DVD) && (e.Drive == BurnISOModel.Instance().CurSeletedTargetDev.rootDirectory))
+                        if ((CurDevMType == DeviceMediumType.DM_CD_AND_DVD) && (e.Drive == BurnISOModel.Instance().CurSelectedTargetDev.rootDirectory))
                         {
                             // If the target drive goes before BurnManager has reported a phase,
                             // only the decrypt step is stopped.
@@ -1346,7 +1346,7 @@ namespace GarlaRel.ViewModel
                             else if (ProgressValue < 97 && burnCDProgressFlag == BURN_PROGRESS_FLAG.BPF_BURNNING)
                             {
                                 CdDvdDriver cdDvdDriver = CdDvdDriver.Instance();
-                                CDDVDAttributes attribute = cdDvdDriver.AnalysisCdDvdAttributes(BurnISOModel.Instance().CurSeletedTargetDev.rootDirectory);
+                                CDDVDAttributes attribute = cdDvdDriver.AnalysisCdDvdAttributes(BurnISOModel.Instance().CurSelectedTargetDev.rootDirectory);
                                 if(!attribute.HasMedia)
                                 {
                                     BurnManager.GetInstance().CancelBurnDVD();

@@ -675,12 +675,12 @@ namespace GarlaRel.ViewModel
                                     // it.
                                     if (DevMType == DeviceMediumType.DM_DISK)
                                     {
-                                        BurnISOModel.Instance().CurSeletedTargetDev = CurSelectedUDiskDevMedium;
+                                        BurnISOModel.Instance().CurSelectedTargetDev = CurSelectedUDiskDevMedium;
                                         BurnISOModel.Instance().CurSelectedPartitionTypeInfo = CurSelectedPartitionTypeInfo;
                                     }
                                     else if (DevMType == DeviceMediumType.DM_CD_AND_DVD)
                                     {
-                                        BurnISOModel.Instance().CurSeletedTargetDev = CurSelectedCdDevMedium;
+                                        BurnISOModel.Instance().CurSelectedTargetDev = CurSelectedCdDevMedium;
                                     }
 
                                     // Navigation happens only after every check has passed and the

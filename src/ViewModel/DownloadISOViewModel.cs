@@ -253,7 +253,7 @@ namespace GarlaRel.ViewModel
             {
                 downloadService.DownloadStartedEvent += DownloadStartedHandler;
                 downloadService.DownloadCompletedEvent += DownloadCompletedHandler;
-                downloadService.DownloadStopedEvent += DownloadStoppedHandler;
+                downloadService.DownloadStoppedEvent += DownloadStoppedHandler;
                 downloadService.DownloadCancelledEvent += DownloadCancelledHandler;
                 downloadService.DownloadProgressEvent += DownloadProgressHandler;
             }
@@ -317,7 +317,7 @@ namespace GarlaRel.ViewModel
             {
                 downloadService.DownloadStartedEvent -= DownloadStartedHandler;
                 downloadService.DownloadCompletedEvent -= DownloadCompletedHandler;
-                downloadService.DownloadStopedEvent -= DownloadStoppedHandler;
+                downloadService.DownloadStoppedEvent -= DownloadStoppedHandler;
                 downloadService.DownloadCancelledEvent -= DownloadCancelledHandler;
                 downloadService.DownloadProgressEvent -= DownloadProgressHandler;
             }

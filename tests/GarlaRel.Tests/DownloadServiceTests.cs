@@ -63,7 +63,7 @@ namespace GarlaRel.Tests
                 ManualResetEvent stopped = new ManualResetEvent(false);
                 ManualResetEvent completed = new ManualResetEvent(false);
                 service.DownloadProgressEvent += (s, a) => progressed.Set();
-                service.DownloadStopedEvent += a => stopped.Set();
+                service.DownloadStoppedEvent += a => stopped.Set();
                 service.DownloadCompletedEvent += a => completed.Set();
                 Uri uri = new Uri(server.Url + "win10.iso");
                 string path = Path.Combine(dir, "win10.iso");

@@ -61,7 +61,7 @@ namespace GarlaRel.Tests
             File.WriteAllBytes(source, TestData.Xor(plain, 0x5A));
             List<int> progress = new List<int>();
             FileConverter converter = new FileConverter();
-            converter.ConverfterProgressEvent += (s, e) => progress.Add(e.Progress);
+            converter.ConverterProgressEvent += (s, e) => progress.Add(e.Progress);
 
             converter.Convert(source, target);
 
@@ -80,7 +80,7 @@ namespace GarlaRel.Tests
             File.WriteAllBytes(source, TestData.Xor(TestData.Image(3 << 20, true), (byte)key));
             List<int> progress = new List<int>();
             FileConverter converter = new FileConverter();
-            converter.ConverfterProgressEvent += (s, e) =>
+            converter.ConverterProgressEvent += (s, e) =>
             {
                 progress.Add(e.Progress);
                 if (stopOnFirstProgress)
