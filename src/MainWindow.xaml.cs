@@ -170,9 +170,9 @@ namespace GarlaRel
         private void BugSplat_HappendBugSplateEvent(object sender, EventArgs e)
         {
             // An empty string fills the placeholder in tip1.
-            string qustion = string.Format(Components.LanSer.GetString("bug_splat_dialog_tip1", this), "");
+            string question = string.Format(Components.LanSer.GetString("bug_splat_dialog_tip1", this), "");
             string tip = Components.LanSer.GetString("bug_splat_dialog_tip2", this);
-            string tips = qustion + "\n" + tip;
+            string tips = question + "\n" + tip;
             // CheckInvokeOnUI runs the dialog on the UI thread whichever thread raises the event.
             DispatcherHelper.CheckInvokeOnUI(() =>
             {

@@ -41,9 +41,9 @@ namespace GarlaRel.Converter
             // "holi....iso" when the width is small.
             if (text.WidthIncludingTrailingWhitespace > width)
             {
-                double hh = new FormattedText("...", System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface(fontFamily.ToString()), fontSize, brush).WidthIncludingTrailingWhitespace;
+                double ellipsisWidth = new FormattedText("...", System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface(fontFamily.ToString()), fontSize, brush).WidthIncludingTrailingWhitespace;
                 string ext = System.IO.Path.GetExtension(filename);
-                double extlen = new FormattedText(ext, System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface(fontFamily.ToString()), fontSize, brush).WidthIncludingTrailingWhitespace;
+                double extWidth = new FormattedText(ext, System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface(fontFamily.ToString()), fontSize, brush).WidthIncludingTrailingWhitespace;
 
                 // Tries ever shorter prefixes, starting two characters short, until prefix,
                 // ellipsis and extension fit together. If none fits, even the empty prefix, the
@@ -56,7 +56,7 @@ namespace GarlaRel.Converter
                         FlowDirection.LeftToRight,
                         new Typeface(fontFamily.ToString()),
                         fontSize,
-                        brush).WidthIncludingTrailingWhitespace + hh + extlen <= width)
+                        brush).WidthIncludingTrailingWhitespace + ellipsisWidth + extWidth <= width)
                     {
                         filename = filename.Substring(0, i) + "..." + ext;
                         break;

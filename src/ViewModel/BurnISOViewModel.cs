@@ -49,7 +49,7 @@ namespace GarlaRel.ViewModel
         private bool flagExistBurningIsoFile = false;
         private DriveDetector driveDetector = new DriveDetector();
         private Thread cancelBurnDvdThread;
-        private object canBurnDvdThreadLock = new object();
+        private object cancelBurnDvdThreadLock = new object();
         private bool stopBurnISOTask;
         private DeviceMediumType curDevMType = DeviceMediumType.DM_UNKNOWN;
 
@@ -115,7 +115,7 @@ namespace GarlaRel.ViewModel
             {
                 uint uiResult = 0;
                 string targetFilePath = string.Empty;
-                string iosName = string.Empty;
+                string isoName = string.Empty;
 
                 if (CurDevMType == DeviceMediumType.DM_DISK)
                 {
@@ -145,35 +145,35 @@ namespace GarlaRel.ViewModel
                     int index = showName.IndexOf(".iso");
                     if (index > 0)
                     {
-                        iosName = showName.Substring(0, index);
+                        isoName = showName.Substring(0, index);
                     }
                     else
                     {
-                        iosName = showName;
+                        isoName = showName;
                     }
 
                     if (CurDevMType == DeviceMediumType.DM_DISK)
                     {
                         if (BurnISOModel.Instance().CurSelectedPartitionTypeInfo.targetPartitionType == TargetPartitionType.TPT_MBR)
                         {
-                            iosName += "_MBR";
+                            isoName += "_MBR";
                         }
                         else if (BurnISOModel.Instance().CurSelectedPartitionTypeInfo.targetPartitionType == TargetPartitionType.TPT_GPT)
                         {
-                            iosName += "_GPT";
+                            isoName += "_GPT";
                         }
-                        iosName += "_USB";
+                        isoName += "_USB";
                     }
                     else if (CurDevMType == DeviceMediumType.DM_CD_AND_DVD)
                     {
-                        iosName += "_CD/DVD";
+                        isoName += "_CD/DVD";
                     }
 
                     // The start report and its logging are wrapped in their own try, so a bad path
                     // or a reporting error never stops the burn.
-                    _gAManager.AsynSendGAReport("BurningProcess", "BeginBurn", iosName);
+                    _gAManager.AsynSendGAReport("BurningProcess", "BeginBurn", isoName);
 
-                    string message = string.Format("BurningProcess， BeginBurn {0}", iosName);
+                    string message = string.Format("BurningProcess， BeginBurn {0}", isoName);
                     LogHelper.WriteLog("", message);
                 }
                 catch (Exception ex)
@@ -325,11 +325,11 @@ namespace GarlaRel.ViewModel
 
                         if (File.Exists(decryptFilePath))
                         {
-                            FileInfo decryFileInfo = new FileInfo(decryptFilePath);
+                            FileInfo decryptFileInfo = new FileInfo(decryptFilePath);
                             // A decrypted file at least as long as the source counts as complete.
                             // It replaces the source in place, and from then on the source path is
                             // the file that gets burned.
-                            if (decryFileInfo.Length >= isoFile.Length)
+                            if (decryptFileInfo.Length >= isoFile.Length)
                             {
                                 DeleteFileHelper.DeleteFile(DeviceMediumModel.Instance().CurSelectedIsoPath);
                                 File.Move(decryptFilePath, DeviceMediumModel.Instance().CurSelectedIsoPath);
@@ -823,7 +823,7 @@ namespace GarlaRel.ViewModel
 
                 try
                 {
-                    _gAManager.AsynSendGAReport("BurningProcess", "BurnSuccess", iosName);
+                    _gAManager.AsynSendGAReport("BurningProcess", "BurnSuccess", isoName);
                 }
                 catch (Exception ex)
                 {
@@ -1323,7 +1323,7 @@ namespace GarlaRel.ViewModel
             // the same time.
             cancelBurnDvdThread = new Thread(() =>
             {
-                lock (canBurnDvdThreadLock)
+                lock (cancelBurnDvdThreadLock)
                 {
                     try
                     {

@@ -897,19 +897,19 @@ namespace GarlaRel.ViewModel
             devInfo.rootDirectory = rootDeviceName + "\\";
             devInfo.deviceNum = devNum;
 
-            bool bIsExsited = false;
+            bool bIsExisted = false;
             for (int i = 0; i < uDiskDeviceMedium.Count(); i++)
             {
                 if (this.uDiskDeviceMedium[i].deviceName == devInfo.deviceName
                     && this.uDiskDeviceMedium[i].rootDirectory == devInfo.rootDirectory
                     && this.uDiskDeviceMedium[i].deviceNum == devInfo.deviceNum)
                 {
-                    bIsExsited = true;
+                    bIsExisted = true;
                     break;
                 }
             }
 
-            if (!bIsExsited)
+            if (!bIsExisted)
             {
                 this.UDiskDeviceMedium.Add(devInfo);
             }

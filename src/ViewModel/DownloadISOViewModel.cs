@@ -206,7 +206,7 @@ namespace GarlaRel.ViewModel
         }
 
         private object downloadLock = new object();
-        private System.Timers.Timer tottalTimer = new System.Timers.Timer();
+        private System.Timers.Timer durationTimer = new System.Timers.Timer();
         private DriveDetector driveDetector = new DriveDetector();  // 监听驱动器是否断开
 
         private string curDownloadPath = string.Empty;
@@ -261,13 +261,13 @@ namespace GarlaRel.ViewModel
             {
                 driveDetector.DeviceRemoved += OnDriveRemoved;
             }
-            if (tottalTimer != null)
+            if (durationTimer != null)
             {
-                tottalTimer.Elapsed += OnTimedEvent;
+                durationTimer.Elapsed += OnTimedEvent;
                 // A 1000 ms interval makes durationTimes a count of seconds spent on this page.
-                tottalTimer.Interval = 1000;    // count time per seconds
-                tottalTimer.Enabled = true;
-                tottalTimer.Start();
+                durationTimer.Interval = 1000;    // count time per seconds
+                durationTimer.Enabled = true;
+                durationTimer.Start();
             }
 
             // init UI display
@@ -306,10 +306,10 @@ namespace GarlaRel.ViewModel
         public override void OnDeactivate()
         {
             languageSer.LanguageChangedEvent -= LanguageSer_LanguageChangedEvent;
-            if (tottalTimer != null)
+            if (durationTimer != null)
             {
-                tottalTimer.Stop();
-                tottalTimer.Elapsed -= OnTimedEvent;
+                durationTimer.Stop();
+                durationTimer.Elapsed -= OnTimedEvent;
                 // The time spent on the page is reported once, when the page is left.
                 SendDurationTimesGA();
             }

@@ -18,16 +18,16 @@ namespace GarlaRel.Views
             if (parentView == null)
                 return dt;
 
-            string s_ResourceKey = string.Empty;
+            string resourceKey = string.Empty;
             // The item must be a string here. An empty string selects the pre-import template.
             if (string.IsNullOrEmpty((string)item))
-                s_ResourceKey = "PreImportISOTemplate";
+                resourceKey = "PreImportISOTemplate";
             else
-                s_ResourceKey = "ImportedISOTemplate";
+                resourceKey = "ImportedISOTemplate";
             // A failed lookup keeps the base template.
             try
             {
-                dt = (DataTemplate)parentView.FindResource(s_ResourceKey);
+                dt = (DataTemplate)parentView.FindResource(resourceKey);
             }
             catch
             {
