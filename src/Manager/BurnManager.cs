@@ -18,12 +18,12 @@ namespace GarlaRel.Manager
     public class BurnManager
     {
         // BurnDVD results read by BurnISOViewModel; any other value is an IMAPI2 HRESULT.
-        private const uint BurnSucceeded = 1;
-        private const uint DiscTooSmall = 2;
-        private const uint ImageUnreadable = 252;
-        private const uint ImageMissing = 253;
-        private const uint ExtractionIncomplete = 254;
-        private const uint DiscNotWritable = 255;
+        public const uint BurnSucceeded = 1;
+        public const uint DiscTooSmall = 2;
+        public const uint ImageUnreadable = 252;
+        public const uint ImageMissing = 253;
+        public const uint ExtractionIncomplete = 254;
+        public const uint DiscNotWritable = 255;
 
         // imapi2fserror.h / imapi2error.h: the content does not fit on the disc.
         private const int IMAPI_E_IMAGE_SIZE_LIMIT = unchecked((int)0xC0AAB120);

@@ -655,7 +655,7 @@ namespace GarlaRel.ViewModel
 
                         // BurnDVD codes map to messages. 1 is success, and any code not listed
                         // falls to the last branch.
-                        if (3232367106 == uiResult)
+                        if (unchecked((uint)CdDvdDriver.E_IMAPI_RECORDER_MEDIA_NO_MEDIA) == uiResult)
                         {
                             string langTips = GetLanguageString("burn_iso_view_failed_cd_exception");
                             DispatcherHelper.CheckInvokeOnUI(() =>
@@ -664,7 +664,7 @@ namespace GarlaRel.ViewModel
                                                                   GetLanguageString("btn_ok"), MessageBoxImage.Warning, Application.Current.MainWindow);
                             });
                         }
-                        else if (255 == uiResult)
+                        else if (BurnManager.DiscNotWritable == uiResult)
                         {
                             _gAManager.AsynSendGAReport("BurningProcess", "BurnFailed", "FormatFailed");
                             string langTips = GetLanguageString("burn_iso_view_failed_cd_format");
@@ -674,7 +674,7 @@ namespace GarlaRel.ViewModel
                                                                   GetLanguageString("btn_ok"), MessageBoxImage.Warning, Application.Current.MainWindow);
                             });
                         }
-                        else if (254 == uiResult)
+                        else if (BurnManager.ExtractionIncomplete == uiResult)
                         {
                             DispatcherHelper.CheckInvokeOnUI(() =>
                             {
@@ -683,7 +683,7 @@ namespace GarlaRel.ViewModel
                             });
 
                         }
-                        else if (253 == uiResult)
+                        else if (BurnManager.ImageMissing == uiResult)
                         {
                             DispatcherHelper.CheckInvokeOnUI(() =>
                             {
@@ -691,7 +691,7 @@ namespace GarlaRel.ViewModel
                                                               "Ok", MessageBoxImage.Warning, Application.Current.MainWindow);
                             });
                         }
-                        else if (252 == uiResult)
+                        else if (BurnManager.ImageUnreadable == uiResult)
                         {
                             _gAManager.AsynSendGAReport("BurningProcess", "BurnSituation", "UnknownISO");
                             DispatcherHelper.CheckInvokeOnUI(() =>
@@ -700,7 +700,7 @@ namespace GarlaRel.ViewModel
                                                               "Ok", MessageBoxImage.Warning, Application.Current.MainWindow);
                             });
                         }
-                        else if (2 == uiResult)
+                        else if (BurnManager.DiscTooSmall == uiResult)
                         {
                             _gAManager.AsynSendGAReport("BurningProcess", "BurnFailed", "NoEnoughCD");
                             string langTips = string.Format(GetLanguageString("burn_iso_view_failed_no_enough_storage_space"), Directory.GetDirectoryRoot(configItemInfoObj.SelectedPath));
@@ -710,7 +710,7 @@ namespace GarlaRel.ViewModel
                                                               GetLanguageString("btn_ok"), MessageBoxImage.Warning, Application.Current.MainWindow);
                             });
                         }
-                        else if (1 != uiResult)
+                        else if (BurnManager.BurnSucceeded != uiResult)
                         {
                             _gAManager.AsynSendGAReport("BurningProcess", "BurnFailed", "OtherFaile");
                             string langTips = GetLanguageString("burn_iso_view_change_cd_or_use_usb");
@@ -1256,7 +1256,7 @@ namespace GarlaRel.ViewModel
                 // The estimate in whole timer ticks is the cache folder size divided by
                 // (writeSpeed * 2048) bytes per tick. Example: a 204,800,000 byte folder at
                 // writeSpeed 10 gives 204,800,000 / 20,480 = 10,000 ticks.
-                long time = DiskHelper.GetFolderSize(cacheDir) / (writeSpeed * 2048);
+                long time = DiskHelper.GetFolderSize(cacheDir) / (writeSpeed * CdDvdDriver.SectorSize);
                 // A folder smaller than one tick's worth gives 0 after integer division. The step
                 // then falls back to the default 0.1, so progress still moves.
                 if (time <= 0)
