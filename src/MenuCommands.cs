@@ -124,7 +124,7 @@ namespace GarlaRel
                     // The path is built from the application base directory, not the working
                     // directory. If Process.Start throws, for example because the folder is
                     // missing, the error is logged and not rethrown.
-                    var logFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs"); ;
+                    var logFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs");
                     try
                     {
                         Process.Start(logFolder);

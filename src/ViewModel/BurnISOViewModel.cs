@@ -474,9 +474,8 @@ namespace GarlaRel.ViewModel
                         //4. begin burn, format and copy file
                         if (UDiskBootable.Instance().IsReadyForFormat())
                         {
-                            ulong uret = ulong.MaxValue;
                             //5. format
-                            uret = UDiskBootable.Instance().FormatStart();
+                            ulong uret = UDiskBootable.Instance().FormatStart();
                             // A FormatStart result of 0 is the only success. uiResult 1 is the
                             // success value checked at ISO_BURN_RETURN.
                             if (0 == uret)

@@ -629,8 +629,7 @@ namespace GarlaRel.ViewModel
                                     if (hardDiskSpaceSize != 0 && hardDiskSpaceSize < (isoFileInfo.Length + reserveSize) && DevMType == DeviceMediumType.DM_DISK)
                                     {
                                         this._gAManager.AsynSendGAReport("BurningProcess", "BurnSituation", "NoEnoughUSBSpace");
-                                        var tmpShowSpaceSize = (ulong)(isoFileInfo.Length + reserveSize);
-                                        langTips = string.Format(this.GetLanguageString("burn_iso_view_question_drive_storage_space"), StorageUnitConversionHelper.HumanizeStorageSize(tmpShowSpaceSize));
+                                        langTips = string.Format(this.GetLanguageString("burn_iso_view_question_drive_storage_space"), StorageUnitConversionHelper.HumanizeStorageSize((ulong)(isoFileInfo.Length + reserveSize)));
                                         DispatcherHelper.CheckInvokeOnUI(() =>
                                         {
                                             Controls.OkMessageDialogCustom.ShowMessage(langTips, "", this.GetLanguageString("btn_ok"), MessageBoxImage.Exclamation, Application.Current.MainWindow);
@@ -641,8 +640,7 @@ namespace GarlaRel.ViewModel
                                     }
                                     else if (hardDiskSpaceSize != 0 && hardDiskSpaceSize < (isoFileInfo.Length + reserveSize) && DevMType == DeviceMediumType.DM_CD_AND_DVD)
                                     {
-                                        var tmpShowSpaceSize = (ulong)(isoFileInfo.Length + reserveSize);
-                                        langTips = string.Format(this.GetLanguageString("burn_iso_view_question_drive_storage_space"), StorageUnitConversionHelper.HumanizeStorageSize(tmpShowSpaceSize));
+                                        langTips = string.Format(this.GetLanguageString("burn_iso_view_question_drive_storage_space"), StorageUnitConversionHelper.HumanizeStorageSize((ulong)(isoFileInfo.Length + reserveSize)));
                                         DispatcherHelper.CheckInvokeOnUI(() =>
                                         {
                                             Controls.OkMessageDialogCustom.ShowMessage(langTips, "", this.GetLanguageString("btn_ok"), MessageBoxImage.Exclamation, Application.Current.MainWindow);
@@ -886,11 +884,9 @@ namespace GarlaRel.ViewModel
         /// </summary>
         public void RefreshDeviceEventHandler(object sender, string devName, int devNum)
         {
-            string logInfo = devName;
-            int first = -1, second = -1;
-            first = logInfo.IndexOf('(');
-            second = logInfo.IndexOf(')', first);
-            string rootDeviceName = logInfo.Substring(first + 1, second - first - 1);
+            int first = devName.IndexOf('(');
+            int second = devName.IndexOf(')', first);
+            string rootDeviceName = devName.Substring(first + 1, second - first - 1);
 
             DeviceInfo devInfo = new DeviceInfo();
             devInfo.deviceName = devName;

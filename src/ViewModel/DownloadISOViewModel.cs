@@ -225,7 +225,6 @@ namespace GarlaRel.ViewModel
             base.OnViewLoaded(view);
             DownloadCancelledException = false;
             NetworkConnectException = false; // NETWORK_BREAK?  DownloadCancelledException(timout) : NetworkConnectException (network)
-            GetLanguageString("download_iso_page_wati_tip");
             // The download-path placeholder in the localized tip is filled with the image file
             // name.
             DownloadIsoNameTip = string.Format(GetLanguageString("download_iso_page_wati_tip"), DownloadFileModel.Instance().DlISOFileBaseInfo.fileName);
@@ -284,7 +283,7 @@ namespace GarlaRel.ViewModel
                 DownloadSpeed = 0;
                 // The percentage comes from the partial file already on disk. For example, 1024 MB
                 // of 4096 MB gives 25.
-                DownloadProgress = (float)downloadSize * 100f / (float)totalSize;
+                DownloadProgress = downloadSize * 100f / totalSize;
             }
             else
             {
@@ -800,7 +799,6 @@ namespace GarlaRel.ViewModel
             string logMsg = string.Empty;
             if (!bRet)
             {
-                logMsg = string.Empty;
                 DownloadSpeed = 0;
                 lock (downloadLock)
                 {
